@@ -16,6 +16,8 @@ namespace yarudora_script_merge
 
         static void Main(string[] args)
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
             if (File.Exists("missing.txt"))
                 File.Delete("missing.txt");
 
