@@ -75,8 +75,8 @@ namespace yarudora_script_merge
                 // occurrence of that string in the path changes, not just the prefix.
                 if(File.Exists(file.Replace(rootFolder, translated)))
                     File.Delete(file.Replace(rootFolder, translated));
-                if (!Directory.Exists(fi.Directory.FullName.Replace(rootFolder, translated)))
-                    Directory.CreateDirectory(fi.Directory.FullName.Replace(rootFolder, translated));
+                if (!Directory.Exists(Path.GetDirectoryName(file.Replace(rootFolder, translated))))
+                    Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(rootFolder, translated)));
 
                 StreamWriter output = new StreamWriter(file.Replace(rootFolder, translated), false, Encoding.GetEncoding("SJIS"));
 
@@ -107,10 +107,10 @@ namespace yarudora_script_merge
                                 }
                                 else
                                 {
-                                    // An English side that itself starts with "//" counts as
-                                    // untranslated, so the original line passes through unchanged
-                                    // and does not set toTranslate.
-                                    if(!find.eng.StartsWith("//"))
+                                    // An English side that is empty or itself starts with "//"
+                                    // counts as untranslated, so the original line passes through
+                                    // unchanged and does not set toTranslate.
+                                    if(!string.IsNullOrEmpty(find.eng) && !find.eng.StartsWith("//"))
                                     {
                                         pass.Add("//" + toProc[j]);
                                         pass.Add(find.eng);
